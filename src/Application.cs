@@ -1,0 +1,13 @@
+namespace BrameBex
+{
+	/// <summary>
+	/// No explicit numbers: Fleet is 0, Wanaka 1, Multiple 2, so reordering the members changes
+	/// their values.
+	/// </summary>
+	public enum Application
+	{
+        Fleet,
+        Wanaka,
+		Multiple
+	}
+}

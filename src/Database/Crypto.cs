@@ -1,0 +1,50 @@
+using System.Text;
+
+using PCLCrypto;
+
+namespace BrameBex.Database
+{
+	public class Crypto
+	{
+		public static byte[] CreateSalt(int lengthInBytes)
+		{
+			var bytes = WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
+			return bytes;
+		}
+
+		/// <summary>
+		/// PBKDF2-style derivation with defaults of 1000 iterations and a 32-byte key, giving
+		/// AES-256.
+		/// </summary>
+		public static byte[] CreateDerivedKey(string password, byte[] salt,
+			int keyLengthInBytes = 32, int iterations = 1000)
+		{
+			var key = NetFxCrypto.DeriveBytes.GetBytes(
+				password, salt, iterations, keyLengthInBytes);
+			return key;
+		}
+
+		public static byte[] EncryptAes(string data, string password, byte[] salt)
+		{
+			var derivedKey = CreateDerivedKey(password, salt);
+			ICryptographicKey symKey;
+			symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
+			// A null IV goes to PCLCrypto, so DecryptAes must also use null or the data will not
+			// decrypt.
+			var encrypted = WinRTCrypto.CryptographicEngine.Encrypt(symKey, Encoding.UTF8.GetBytes(data), null);
+			return encrypted;
+		}
+
+		public static string DecryptAes(byte[] data, string password, byte[] salt)
+		{
+			var derivedKey = CreateDerivedKey(password, salt);
+			ICryptographicKey symKey;
+			symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
+			// A different password or salt makes PKCS7 unpadding fail and throw, or yields garbage
+			// text.
+			var decrypted = WinRTCrypto.CryptographicEngine.Decrypt(symKey, data, null);
+			var result = Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
+			return result;
+		}
+	}
+}
