@@ -1,4 +1,4 @@
-namespace BrameBex
+namespace BrameBex.Models.Enums
 {
 	/// <summary>
 	/// No explicit numbers: Fleet is 0, Wanaka 1, Multiple 2, so reordering the members changes

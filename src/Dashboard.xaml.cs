@@ -1,11 +1,8 @@
 using Microsoft.AppCenter.Analytics;
 using System;
 using System.Collections.Generic;
-using BrameBex.ApiManager;
 using BrameBex.Models;
 using BrameBex.Utils;
-using BrameBex.VehicleDiagnostic;
-using Xamarin.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

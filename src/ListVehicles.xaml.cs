@@ -42,7 +42,7 @@ namespace BrameBex
             Util.SetCultureAndLanguage ();
             InitializeComponent();
             this.searchBar.Placeholder = resx.AppResources.SearchText;
-            if (Device.OS == TargetPlatform.iOS)
+            if (Xamarin.Forms.Device.OS == TargetPlatform.iOS)
             {
                 float topPadding = DependencyService.Get<ISafeMargins>().GetSafeAreaMargins().Item1;
                 // A zero top inset falls back to 20 points so content stays below the status bar.

@@ -17,7 +17,7 @@ namespace BrameBex
         protected override void OnDisappearing()
         {
             // Only Android runs the base disappearing logic.
-            if(Device.OS == TargetPlatform.Android)
+            if(Xamarin.Forms.Device.OS == TargetPlatform.Android)
                 base.OnDisappearing();
         }
         public QAReport (Vehicle selectedVehcile)

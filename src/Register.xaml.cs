@@ -125,6 +125,10 @@ namespace BrameBex
             await Navigation.PushModalAsync (new TermsAndConditions ());
         }
 
+        async void BackButton_Clicked(object sender, EventArgs args) {
+            await Navigation.PopModalAsync ();
+        }
+
         void openlangDrp(object sender, EventArgs args) {
             listView.IsVisible = !listView.IsVisible;
             listView.ItemsSource = new string[] { "English-US", "Spanish" };

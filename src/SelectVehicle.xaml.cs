@@ -27,7 +27,7 @@ namespace BrameBex
         /// Picker items follow this order, so a picker index maps back to an enum name.
         /// </summary>
         String[] fuelTypes = Enum.GetNames(typeof(Enumerations.FuelType));
-        Enumerations.ScanPurpose _scanPurpose = Enumerations.ScanPurpose.New;
+        Enumerations.ScanPurpose _scanPurpose = Enumerations.ScanPurpose.NewInstall;
         Boolean ignoreWarningOnLoad = false;
         Picker vehiclePicker;
         Vehicle currentVehicle
@@ -179,12 +179,12 @@ namespace BrameBex
                     // New installs search unlinked vehicles; every other purpose searches linked
                     // ones.
                     searchVehiclesUrl = Util.FindVehiclesUrl(vinTag.ToLower(),
-                    _scanPurpose == Enumerations.ScanPurpose.New ? "Unlinked" : "Linked");
+                    _scanPurpose == Enumerations.ScanPurpose.NewInstall ? "Unlinked" : "Linked");
                 }
                 else
                 {
                     //when there is a device
-                    searchVehiclesUrl = Util.FindVehicleForDeviceCustomerUrl(vinTag.ToLower(), _scanPurpose == Enumerations.ScanPurpose.New ? "Unlinked" : "Linked", _currentDevice.CustomerID);
+                    searchVehiclesUrl = Util.FindVehicleForDeviceCustomerUrl(vinTag.ToLower(), _scanPurpose == Enumerations.ScanPurpose.NewInstall ? "Unlinked" : "Linked", _currentDevice.CustomerID);
                 }
                
                 var foundVehicles = await InstallerApiClient.GetClient().Get<List<Vehicle>>(searchVehiclesUrl);
@@ -240,7 +240,7 @@ namespace BrameBex
                         // LinkedDeviceID counts as unlinked through ?? 0. The third branch covers
                         // exactly the remaining cases, so validVehicle is true only when the link
                         // state matches the purpose.
-                        if ((foundVehicles[0].LinkedDeviceID ?? 0) > 0 && _scanPurpose == Enumerations.ScanPurpose.New)
+                        if ((foundVehicles[0].LinkedDeviceID ?? 0) > 0 && _scanPurpose == Enumerations.ScanPurpose.NewInstall)
                         {
                             // vehicle is already linked. The installer should not see this vehicle if they are looking for linked, free vehicles
                             validVehicle = false;
@@ -255,7 +255,7 @@ namespace BrameBex
                             validVehicle = false;
                         }
                         else if ( ((foundVehicles[0].LinkedDeviceID ?? 0) > 0 && _scanPurpose == Enumerations.ScanPurpose.Swap) ||
-                                    ((foundVehicles[0].LinkedDeviceID ?? 0) <= 0 && _scanPurpose == Enumerations.ScanPurpose.New))
+                                    ((foundVehicles[0].LinkedDeviceID ?? 0) <= 0 && _scanPurpose == Enumerations.ScanPurpose.NewInstall))
                         {
                             validVehicle = true;
                         }

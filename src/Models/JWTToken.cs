@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BrameBex.Models.Enums;
 
 namespace BrameBex.Models
 {
