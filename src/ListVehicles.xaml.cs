@@ -258,8 +258,8 @@ namespace BrameBex
                 loadingSpinner.IsVisible = true;
                 this.vehicleListView.ItemsSource = new List<Vehicle>();
             }
-            // Only the string "true" allows loading; a missing key throws here, outside the try.
-            var canListInstalledVehicles = (App.Current.Properties["CanListInstalledVehicles"] as string);
+            // Only the string "true" allows loading; sign-in stores every permission by its name.
+            var canListInstalledVehicles = (App.Current.Properties[Permission.CanListVehicles.ToString()] as string);
             var vehicleStatus = this.getFilterStatusString();
             if (canListInstalledVehicles == "true") {
                 try {

@@ -206,6 +206,14 @@ namespace BrameBex
 
 					actionsSection.Add (cellInstallImages);
 
+					var changeDiagnosticsCell = new TextCell_WithLeftAlignIcon { ImageFileName = "Diagnostics", Text = "Change Diagnostics" };
+
+					changeDiagnosticsCell.Tapped += (sender, e) =>{
+						configureDevice();
+					};
+
+					actionsSection.Add (changeDiagnosticsCell);
+
 					string userCanUnlink = Application.Current.Properties [Permission.CanUnlink.ToString()] as string;
 			
 					// The permission is stored as the string "true"; any other value or a missing
