@@ -29,8 +29,8 @@ namespace BrameBex
         {
             toolBarItemText = "Add";
             inputText = "New Input";
-            initializeScreen(maxNumInputs);
             maxInputNumber = maxNumInputs;
+            initializeScreen(maxNumInputs);
         }
 
         public ConfigureInput(Input _input, int maxNumInputs)
