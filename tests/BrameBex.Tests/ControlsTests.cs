@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.Linq;
+using BrameBex.Controls;
+using BrameBex.Host;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BrameBex.Tests
+{
+    public class ControlsTests : AppTest
+    {
+        [Fact]
+        public void CheckListTicksFromSelectionsTogglesOnTapAndRaisesOkAndCancel()
+        {
+            var raised = new List<string>();
+            var checkList = Platform.Invoke(() => new CheckList { CheckListItems = new[] { "PTO", "Boom", "Pony" }, Selections = new[] { "boom" } });
+            var model = checkList.ListViewModel;
+            model.DoProceed += () => raised.Add("ok");
+            model.DoCancel += () => raised.Add("cancel");
+            Assert.Equal(new[] { "Boom" }, model.GetSelections());
+
+            var list = Platform.Invoke(() => Platform.FindAll<ListView>(checkList).Single());
+            Platform.Invoke(() => list.SelectedItem = model.WrappedItems[0]);
+            Assert.Equal(new[] { "PTO", "Boom" }, model.GetSelections());
+            Assert.Null(list.SelectedItem);
+
+            Platform.Tap(Platform.Invoke(() => Platform.FindAll<Button>(checkList).Last()));
+            Platform.Tap(Platform.Invoke(() => Platform.FindAll<Button>(checkList).First()));
+            Assert.Equal(new[] { "ok", "cancel" }, raised);
+        }
+
+        [Fact]
+        public void MultiSelectListViewTicksFromSelectionsAndTogglesOnTap()
+        {
+            var view = Platform.Invoke(() => new MultiSelectListView { ListItems = new[] { "Gasoline", "Diesel" }, Selections = new List<string> { "Diesel" } });
+            var items = view.ListViewModel.WrappedItems;
+            Assert.Equal(new[] { false, true }, items.Select(i => i.IsChecked));
+
+            Platform.Invoke(() => view.SelectedItem = items[0]);
+            Assert.Equal(new[] { true, true }, items.Select(i => i.IsChecked));
+            Assert.Null(view.SelectedItem);
+        }
+    }
+}
