@@ -345,15 +345,19 @@ namespace BrameBex.Host
                     }
                     return false;
             }
-            for (var view = element as View; view != null; view = view.Parent as View)
-            {
-                var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-                if (taps.Count == 0) continue;
-                foreach (var tap in taps) tap.SendTapped(view);
-                return true;
-            }
-            return false;
+            var target = TapTarget(element);
+            if (target == null) return false;
+            foreach (var tap in target.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(target);
+            return true;
         });
+
+        /// <summary>The view itself or its nearest ancestor with a TapGestureRecognizer, or null.</summary>
+        internal static View TapTarget(Element element)
+        {
+            for (var view = element as View; view != null; view = view.Parent as View)
+                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return view;
+            return null;
+        }
 
         /// <summary>Types text into an Entry, EntryCell or SearchBar and completes it.</summary>
         public static bool Type(Element element, string text) => Act(() =>

@@ -102,12 +102,7 @@ namespace BrameBex.Host
         static string Value(string text, string placeholder, bool password) =>
             string.IsNullOrEmpty(text) ? "(" + (string.IsNullOrEmpty(placeholder) ? "empty" : placeholder) + ")" : password ? new string('*', text.Length) : text;
 
-        static bool Tappable(Element element)
-        {
-            for (var view = element as View; view != null; view = view.Parent as View)
-                if (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return true;
-            return false;
-        }
+        static bool Tappable(Element element) => Platform.TapTarget(element) != null;
 
         static void Walk(List<Line> lines, Element element)
         {
