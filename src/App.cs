@@ -15,8 +15,7 @@ namespace BrameBex
 
 		public App()
 		{
-			var dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-			Directory.CreateDirectory(dataFolder);
+			var dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 			new DBManager(new SQLiteConnection(Path.Combine(dataFolder, "BrameBex.db3")));
 
 			MainPage = AppLaunch.Instance;

@@ -95,7 +95,19 @@ namespace BrameBex.Host
             Init();
             lock (gate) { Alerts.Clear(); AlertAnswers.Clear(); Errors.Clear(); pendingAlerts = 0; }
             (ScannerOpen, ScannerPurpose, QuitRequested) = (false, null, false);
-            var app = Invoke(() => { shown = new List<Page>(); var a = new App(); a.SendStart(); return a; });
+            var app = Invoke(() =>
+            {
+                shown = new List<Page>();
+                var a = new App();
+                // As on the phone, a new MainPage starts a new navigation: the old modal pages go.
+                a.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName != nameof(Application.MainPage)) return;
+                    while (a.NavigationProxy.ModalStack.Count > 0) a.NavigationProxy.PopModalAsync(false);
+                };
+                a.SendStart();
+                return a;
+            });
             RunUntilIdle();
             return app;
         }

@@ -30,7 +30,8 @@ namespace BrameBex.Tests
 
         protected AppTest()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+            // A data folder that does not exist yet, as on a first start.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Directory.CreateTempSubdirectory().FullName, "data"));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;

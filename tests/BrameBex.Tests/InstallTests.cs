@@ -35,6 +35,7 @@ namespace BrameBex.Tests
             Assert.StartsWith($"{BaseUrl}/qa/{vehicleId}/sessionId/", ((UrlWebViewSource)Named<WebView>("qaWebView").Source).Url);
             Tap("Done");
             Assert.IsType<Dashboard>(Platform.Invoke(() => Application.Current.MainPage));
+            Assert.IsType<ListVehicles>(Shown);
         }
 
         [Fact]
