@@ -40,7 +40,8 @@ namespace BrameBex
 			var dashboard = MainPage as Dashboard;
 			if (dashboard != null)
 			{
-				dashboard.CurrentPage.Navigation.PushAsync(new SelectDevice(scanPurpose, code));
+				var vehicle = scanPurpose == Enumerations.ScanPurpose.NewInstall ? dashboard.SelectedVehicle : null;
+				dashboard.CurrentPage.Navigation.PushAsync(new SelectDevice(scanPurpose, code, vehicle));
 			}
 		}
 	}

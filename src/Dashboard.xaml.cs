@@ -15,6 +15,8 @@ namespace BrameBex
         public Page NewInstall;
         public Page More;
         public Page Swap;
+        // The vehicle that SwitchToInstallPage was given, for the scan that follows.
+        public Vehicle SelectedVehicle;
 
         public Dashboard()
         {
@@ -74,6 +76,8 @@ namespace BrameBex
 		// Open the QR code scanner when the install or swap tab is selected
 		public async void OnCurrentPageChanged(object o, EventArgs e)
         {
+            // A tab chosen by hand carries no vehicle.
+            SelectedVehicle = null;
             // if new install page
             if (CurrentPage == NewInstall)
             {
@@ -92,6 +96,7 @@ namespace BrameBex
         public void SwitchToInstallPage(Vehicle selectedVehicle)
         {
             CurrentPage = NewInstall;
+            SelectedVehicle = selectedVehicle;
 
 
             // Sent after the tab switch, carrying the vehicle picked from the list.

@@ -51,13 +51,14 @@ namespace BrameBex
 
         }
 
-        public SelectDevice(Enumerations.ScanPurpose _scanPurpose, string searchValue)
+        public SelectDevice(Enumerations.ScanPurpose _scanPurpose, string searchValue, Vehicle selectedVehicle = null)
         {
             Util.SetCultureAndLanguage();
 
             addToolBarItems();
             InitializeComponent();
             scanPurpose = _scanPurpose;
+            this.selectedVehicle = selectedVehicle;
             // A GUID search value is ignored; any other text fills the serial field and is
             // searched at once.
             if (!Guid.TryParse(searchValue, out _))

@@ -87,6 +87,22 @@ namespace BrameBex.Tests
         }
 
         [Fact]
+        public void InstallDeviceOnAnUnlinkedVehicleInstallsOnThatVehicle()
+        {
+            SignIn();
+            Tap("Unlinked");
+            Tap("VAN-201");
+            Tap("Install Device");
+            Assert.True(Platform.Scan("TR4A0002"));
+            Tap("Next");
+            Assert.Equal("VAN-201", Named<EntryCell>("vehicleVinTagCell").Text);
+            Tap("Use");
+            Tap("Link");
+            AssertTestHardwareThenDashboard("1003");
+            Assert.Equal(102, Vehicle("1003").LinkedDeviceID);
+        }
+
+        [Fact]
         public void ConfiguringAutotapAndAnInputLinksTheDevice()
         {
             ScanFromTab(1, "TR4A0002");
