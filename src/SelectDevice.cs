@@ -160,6 +160,7 @@ namespace BrameBex
         private void clearSelections()
         {
             foundDevice = null;
+            CanExecuteChanged?.Invoke(this, null);
 
             deviceGuideTableSection.Clear();
             selectedDeviceDetailsTableSection.Clear();

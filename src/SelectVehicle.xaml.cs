@@ -138,7 +138,14 @@ namespace BrameBex
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            showVehicleDetails();
+        }
 
+        /// <summary>
+        /// Shows the vehicle with its odometer in the chosen units, from vehicleOdometerInMiles.
+        /// </summary>
+        void showVehicleDetails()
+        {
             //Should never be false at this point
             if (currentVehicle != null)
             {
@@ -264,7 +271,8 @@ namespace BrameBex
                         {
                             Analytics.TrackEvent("Vehicle Search, Vehicle Found.", null);
                             currentVehicle = foundVehicles[0];
-                            loadVehicleDetailsSection();
+                            vehicleOdometerInMiles = currentVehicle.Odometer;
+                            showVehicleDetails();
                         }
                         else
                         {
@@ -289,7 +297,8 @@ namespace BrameBex
                 // SelectedIndex is -1 when the picker closes with nothing chosen. The resulting
                 // ArgumentOutOfRangeException is turned into an alert below.
                 currentVehicle = foundSearchedVehicles[vehiclePicker.SelectedIndex];
-                loadVehicleDetailsSection();
+                vehicleOdometerInMiles = currentVehicle.Odometer;
+                showVehicleDetails();
                 // Shows the tag, or the VIN when the tag is blank.
                 vehicleVinTagCell.Text = currentVehicle.Tag.Trim().Length > 0 ? currentVehicle.Tag.Trim() : currentVehicle.Vin.Trim();
                 vehicleListSection.Clear();//once vehicle is chosen we clear the list of searched vehicles

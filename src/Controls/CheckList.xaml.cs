@@ -196,11 +196,9 @@ namespace BrameBex.Controls {
             // Committing under a fixed name aborts any running animation with that name on this
             // frame, so repeated show/hide calls don't stack.
             predictableWidth.Commit(this, $"WidthAnimation",
-                             rate: 0,
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
             predictableHeight.Commit(this, $"HeightAnimation",
-                             rate: 0,
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
         }

@@ -30,6 +30,19 @@ namespace BrameBex.Tests
         }
 
         [Fact]
+        public void CheckListGrowsToItsRowsWhenShownAndShrinksWhenHidden()
+        {
+            var checkList = Platform.Invoke(() => new CheckList { CheckListItems = new[] { "PTO", "Boom", "Pony" } });
+            Platform.Invoke(() => checkList.IsShown = true);
+            Platform.RunUntilIdle();
+            Assert.Equal((200.0, 150.0 + 3 * 40), Platform.Invoke(() => (checkList.WidthRequest, checkList.HeightRequest)));
+
+            Platform.Invoke(() => checkList.IsShown = false);
+            Platform.RunUntilIdle();
+            Assert.Equal((0.0, 0.0), Platform.Invoke(() => (checkList.WidthRequest, checkList.HeightRequest)));
+        }
+
+        [Fact]
         public void MultiSelectListViewTicksFromSelectionsAndTogglesOnTap()
         {
             var view = Platform.Invoke(() => new MultiSelectListView { ListItems = new[] { "Gasoline", "Diesel" }, Selections = new List<string> { "Diesel" } });

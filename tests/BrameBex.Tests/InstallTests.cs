@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using BrameBex.Host;
 using BrameBex.Models;
@@ -48,6 +49,7 @@ namespace BrameBex.Tests
             var alerts = Platform.Alerts.Count;
             Type("serialNumberCell", " 1234 ");
             Assert.Null(Find("Model"));
+            Assert.False(((ToolbarItem)Find("Next")).IsEnabled);
             Assert.Equal(alerts, Platform.Alerts.Count);
 
             Type("serialNumberCell", "NOSUCH99");
@@ -58,6 +60,18 @@ namespace BrameBex.Tests
             Type("serialNumberCell", "tr4a0006");
             Assert.IsType<SelectVehicle>(Shown);
             Assert.Equal("CRANE-7", Named<EntryCell>("vehicleVinTagCell").Text);
+        }
+
+        [Fact]
+        public void TheScanBarcodeCellFillsTheSerialAndSearches()
+        {
+            ScanFromTab(1, "1234");
+            Tap("Scan Barcode");
+            Assert.IsType<ScanBarCodePage>(Shown);
+            Assert.True(Platform.Scan("TR4A0002"));
+            Assert.IsType<SelectDevice>(Shown);
+            Assert.Equal("TR4A0002", Named<EntryCell>("serialNumberCell").Text);
+            Assert.Equal("TR4A0002", ((TextCell)Find("Serial")).Detail);
         }
 
         [Fact]
@@ -84,6 +98,21 @@ namespace BrameBex.Tests
             Tap("Use");
             Assert.IsType<ConfigureDevice>(Shown);
             Eventually(() => Vehicle("1006").Odometer == "19000");
+        }
+
+        [Fact]
+        public void AVehicleFoundForTheDeviceShowsKilometresAndKeepsItsMiles()
+        {
+            SignIn();
+            Platform.SelectTab(3);
+            Platform.Pick(Named<Picker>("unitsPicker"), 1);
+            Platform.SelectTab(1);
+            Platform.Scan("TR4A0002");
+            Tap("Next");
+            var odometer = Platform.Invoke(() => Named<TableSection>("vehicleDetailsSection").OfType<EntryCell>().Single(c => c.Label == "Odometer"));
+            Assert.Equal(Math.Round(9050 * 1.609344, 1).ToString(), odometer.Text);
+            Tap("Use");
+            Eventually(() => Vehicle("1004").Odometer == "9050");
         }
 
         [Fact]
