@@ -41,52 +41,124 @@ namespace BrameBex
 		/// <summary>
 		/// The platform app supplies the server address.
 		/// </summary>
-		public static string BaseUrl => DependencyService.Get<IBaseUrl>().Get().TrimEnd('/');
+		public static string BaseUrl
+		{
+			get { return DependencyService.Get<IBaseUrl>().Get().TrimEnd('/'); }
+		}
 
-		static string TokenId => Application.Current.Properties.ContainsKey(Enumerations.Properties.TokenId.ToString())
-			? Application.Current.Properties[Enumerations.Properties.TokenId.ToString()] as string
-			: null;
+		static string TokenId
+		{
+			get
+			{
+				return Application.Current.Properties.ContainsKey(Enumerations.Properties.TokenId.ToString())
+					? Application.Current.Properties[Enumerations.Properties.TokenId.ToString()] as string
+					: null;
+			}
+		}
 
-		public static string loginUrl => BaseUrl + "/api/login";
+		public static string loginUrl
+		{
+			get { return BaseUrl + "/api/login"; }
+		}
 
-		public static string updatePasswordUrl => BaseUrl + "/api/user/password";
+		public static string updatePasswordUrl
+		{
+			get { return BaseUrl + "/api/user/password"; }
+		}
 
-		public static string GetVehiclesUrl(string status) => BaseUrl + "/api/vehicles/" + status + "/" + TokenId;
+		public static string GetVehiclesUrl(string status)
+		{
+			return BaseUrl + "/api/vehicles/" + status + "/" + TokenId;
+		}
 
-		public static string FindVehiclesUrl(string text, string status) => BaseUrl + "/api/vehicles/" + status + "/find/" + Uri.EscapeDataString(text) + "/" + TokenId;
+		public static string FindVehiclesUrl(string text, string status)
+		{
+			return BaseUrl + "/api/vehicles/" + status + "/find/" + Uri.EscapeDataString(text) + "/" + TokenId;
+		}
 
-		public static string FindVehicleForDeviceCustomerUrl(string text, string status, int customerId) => BaseUrl + "/api/vehicles/" + status + "/find/" + Uri.EscapeDataString(text) + "/customer/" + customerId + "/" + TokenId;
+		public static string FindVehicleForDeviceCustomerUrl(string text, string status, int customerId)
+		{
+			return BaseUrl + "/api/vehicles/" + status + "/find/" + Uri.EscapeDataString(text) + "/customer/" + customerId + "/" + TokenId;
+		}
 
-		public static string GetVehicleUrl => BaseUrl + "/api/vehicle";
+		public static string GetVehicleUrl
+		{
+			get { return BaseUrl + "/api/vehicle"; }
+		}
 
-		public static string updateVehicleUrl => BaseUrl + "/api/vehicle/update/";
+		public static string updateVehicleUrl
+		{
+			get { return BaseUrl + "/api/vehicle/update/"; }
+		}
 
-		public static string unlinkVehicleUrl => BaseUrl + "/api/vehicle/unlink";
+		public static string unlinkVehicleUrl
+		{
+			get { return BaseUrl + "/api/vehicle/unlink"; }
+		}
 
-		public static string getDeviceSearchUrl => BaseUrl + "/api/device/search";
+		public static string getDeviceSearchUrl
+		{
+			get { return BaseUrl + "/api/device/search"; }
+		}
 
-		public static string GetDeviceUrl => BaseUrl + "/api/device/";
+		public static string GetDeviceUrl
+		{
+			get { return BaseUrl + "/api/device/"; }
+		}
 
-		public static string ModelConfigurationUrl(string deviceId) => BaseUrl + "/api/device/modelConfiguration/" + deviceId + "/" + TokenId;
+		public static string ModelConfigurationUrl(string deviceId)
+		{
+			return BaseUrl + "/api/device/modelConfiguration/" + deviceId + "/" + TokenId;
+		}
 
-		public static string getVehicleInstallRecords => BaseUrl + "/api/vehicle/installRecords";
+		public static string getVehicleInstallRecords
+		{
+			get { return BaseUrl + "/api/vehicle/installRecords"; }
+		}
 
-		public static string GetInstallTypeUrl() => BaseUrl + "/api/installTypes/match/" + TokenId;
+		public static string GetInstallTypeUrl()
+		{
+			return BaseUrl + "/api/installTypes/match/" + TokenId;
+		}
 
-		public static string LinkUrl => BaseUrl + "/api/install/link/" + TokenId;
+		public static string LinkUrl
+		{
+			get { return BaseUrl + "/api/install/link/" + TokenId; }
+		}
 
-		public static string SwapUrl => BaseUrl + "/api/install/swap/" + TokenId;
+		public static string SwapUrl
+		{
+			get { return BaseUrl + "/api/install/swap/" + TokenId; }
+		}
 
-		public static string ChangeDiagnosticsUrl => BaseUrl + "/api/install/changeDiagnostics/" + TokenId;
+		public static string ChangeDiagnosticsUrl
+		{
+			get { return BaseUrl + "/api/install/changeDiagnostics/" + TokenId; }
+		}
 
-		public static string qaUrl => BaseUrl + "/api/qa";
+		public static string qaUrl
+		{
+			get { return BaseUrl + "/api/qa"; }
+		}
 
-		public static string hasOpenQAURL(string vehicleId) => BaseUrl + "/api/qa/hasOpen/" + vehicleId + "/" + TokenId;
+		public static string hasOpenQAURL(string vehicleId)
+		{
+			return BaseUrl + "/api/qa/hasOpen/" + vehicleId + "/" + TokenId;
+		}
 
-		public static string StartAdHocQA(string vehicleId) => BaseUrl + "/api/qa/start/" + vehicleId + "/" + TokenId;
+		public static string StartAdHocQA(string vehicleId)
+		{
+			return BaseUrl + "/api/qa/start/" + vehicleId + "/" + TokenId;
+		}
 
-		public static string getQAUrl => BaseUrl + "/qa";
+		public static string getQAUrl
+		{
+			get { return BaseUrl + "/qa"; }
+		}
 
-		public static string getViewUnitImagesUrl => BaseUrl + "/images";
+		public static string getViewUnitImagesUrl
+		{
+			get { return BaseUrl + "/images"; }
+		}
 	}
 }
