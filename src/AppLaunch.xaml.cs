@@ -27,13 +27,19 @@ namespace BrameBex
 
 		AppLaunch()
 		{
-			Util.SetCultureAndLanguage();
 			InitializeComponent();
 		}
 
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+
+			// The language may have been changed on Register since the last appearance.
+			Util.SetCultureAndLanguage();
+			usernameEntry.Placeholder = AppResources.UsernamePlaceholder;
+			passwordEntry.Placeholder = AppResources.PasswordPlaceholder;
+			signInButton.Text = AppResources.SignInText;
+			registerLabel.Text = AppResources.RegisterText;
 
 			if (DBManager.UserExists)
 			{

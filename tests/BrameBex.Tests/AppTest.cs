@@ -47,6 +47,9 @@ namespace BrameBex.Tests
 
         public void Dispose()
         {
+            // The app leaves the screen, as when the phone closes it: the next start shows its pages anew.
+            Platform.Invoke(() => Application.Current.MainPage = new ContentPage());
+            Platform.RunUntilIdle();
             Assert.Empty(Platform.Errors);
             service.StopAsync().Wait();
         }

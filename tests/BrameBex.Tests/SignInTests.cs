@@ -77,6 +77,7 @@ namespace BrameBex.Tests
 
             Platform.Tap(Named<Button>("BackButton"));
             Assert.IsType<AppLaunch>(Shown);
+            Assert.Equal(AppResources.ResourceManager.GetString("UsernamePlaceholder", spanish), Named<Entry>("usernameEntry").Placeholder);
         }
     }
 }
