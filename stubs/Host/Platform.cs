@@ -426,10 +426,10 @@ namespace BrameBex.Host
             return true;
         });
 
-        /// <summary>Pull to refresh on the given list, or on the first pull-to-refresh list shown.</summary>
-        public static bool Refresh(ListView list = null) => Act(() =>
+        /// <summary>Pull to refresh on the first pull-to-refresh list shown.</summary>
+        public static bool Refresh() => Act(() =>
         {
-            list = list ?? FindAll<ListView>(ShownPages().LastOrDefault()).FirstOrDefault(l => l.IsPullToRefreshEnabled && l.IsVisible);
+            var list = FindAll<ListView>(ShownPages().LastOrDefault()).FirstOrDefault(l => l.IsPullToRefreshEnabled && l.IsVisible);
             if (list == null) return false;
             ((IListViewController)list).SendRefreshing();
             return true;

@@ -50,10 +50,6 @@ namespace BrameBex.Host
             return lines;
         }
 
-        /// <summary>The first thing on the shown page whose text contains the given text, or null.</summary>
-        public static Element Find(string text) =>
-            Platform.Invoke(() => Read().FirstOrDefault(l => l.Element != null && l.Text.Contains(text))?.Element);
-
         public static void Print()
         {
             last = Platform.Invoke(Read);
