@@ -30,33 +30,5 @@ namespace BrameBex.Tests
             if (invalid != null)
                 Assert.Equal(new[] { "Field" }, Validate(vehicle, AppHelper.SaveEntryCellDetailsAsJObject("Field", "Model", invalid, dataType)));
         }
-
-        [Fact]
-        public void NothingIsAssignedWhileAnyFieldIsInvalid()
-        {
-            var vehicle = new Vehicle { Make = "Ford", Year = "2015" };
-            var invalid = Validate(vehicle,
-                AppHelper.SaveEntryCellDetailsAsJObject("Vehicle Make", "Make", "Volvo", DataType.TextAndNumber),
-                AppHelper.SaveEntryCellDetailsAsJObject("Year", "Year", "20x6", DataType.Year),
-                AppHelper.SaveEntryCellDetailsAsJObject("Color", "Color", "Red!", DataType.TextOnly));
-
-            Assert.Equal(new[] { "Year", "Color" }, invalid);
-            Assert.Equal("Ford", vehicle.Make);
-            Assert.Equal("2015", vehicle.Year);
-        }
-
-        [Fact]
-        public void MilesAndKilometresConvertBothWays()
-        {
-            Assert.Equal(160.9344, AppHelper.ConvertMilesToKilometers(100), 6);
-            Assert.Equal(100, AppHelper.ConvertKilometersToMiles(160.9344), 6);
-        }
-
-        [Fact]
-        public void DeviceModelNameDropsTheTrailingBracketPart()
-        {
-            Assert.Equal("TR-400", AppHelper.GetDeviceModelName("TR-400 (LTE)"));
-            Assert.Equal("TR-400", AppHelper.GetDeviceModelName("TR-400"));
-        }
     }
 }

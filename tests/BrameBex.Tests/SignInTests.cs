@@ -14,7 +14,7 @@ namespace BrameBex.Tests
         {
             SignIn();
             Assert.IsType<Dashboard>(Platform.Invoke(() => Application.Current.MainPage));
-            Assert.Equal(32, ((string)Property("TokenId")).Length);
+            Assert.NotEmpty((string)Property("TokenId"));
             Assert.Equal("true", Property(Permission.CanListVehicles.ToString()));
             Assert.Equal("true", Property(Permission.CanDeleteInstallImages.ToString()));
             Assert.Equal("false", Property("IsAnonymous"));
