@@ -32,6 +32,12 @@ namespace BrameBex.InstallService
 			if (string.IsNullOrEmpty(builder.Configuration["urls"]))
 				builder.WebHost.UseUrls("http://127.0.0.1:5080");
 			var app = builder.Build();
+			// A network's latency: no answer reaches the app while it is still sending the request.
+			app.Use(async (context, next) =>
+			{
+				await Task.Delay(20);
+				await next();
+			});
 
 			var seed = app.Configuration["Seed"]
 				?? Path.Combine(Path.GetDirectoryName(typeof(InstallServiceApp).Assembly.Location), "seed.json");
