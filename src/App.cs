@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using BrameBex.Database;
 using SQLite;
 using Xamarin.Forms;
@@ -37,7 +38,8 @@ namespace BrameBex
 		/// </summary>
 		public void ReceiveScanResult(Enumerations.ScanPurpose scanPurpose, string code)
 		{
-			var dashboard = MainPage as Dashboard;
+			var dashboard = MainPage.Navigation.ModalStack.OfType<Dashboard>().LastOrDefault()
+				?? MainPage as Dashboard;
 			if (dashboard != null)
 			{
 				var vehicle = scanPurpose == Enumerations.ScanPurpose.NewInstall ? dashboard.SelectedVehicle : null;

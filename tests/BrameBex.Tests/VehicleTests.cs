@@ -109,6 +109,11 @@ namespace BrameBex.Tests
             Tap("Uninstall");
             Assert.Null(Vehicle("1001").LinkedDeviceID);
             Assert.IsType<Dashboard>(Platform.Invoke(() => Application.Current.NavigationProxy.ModalStack.Last()));
+
+            Platform.SelectTab(1);
+            Assert.True(Platform.Scan("TR4A0002"));
+            Assert.IsType<SelectDevice>(Shown);
+            Assert.Equal("TR4A0002", ((TextCell)Find("Serial")).Detail);
         }
 
         [Fact]
