@@ -141,9 +141,10 @@ namespace BrameBex.Controls {
             base.HeightRequest = 0;
             // Initialize view model
             ListViewModel = new CheckListViewModel();
-            BindingContext = ListViewModel;
-            // initialize the UI
+            // initialize the UI; its bindings read the view model, while the control's own
+            // properties keep the BindingContext of the page that uses it
             InitializeComponent();
+            Content.BindingContext = ListViewModel;
         }
 
         #region public methods
@@ -166,8 +167,8 @@ namespace BrameBex.Controls {
             // collapse down to default size
             AnimateToWidthHeight(0, 0, Easing.SpringOut);
 
-            // Remove the frame
-            IsVisible = false;
+            // Remove the frame once the collapse has played, unless it was shown again meanwhile
+            Device.StartTimer(TimeSpan.FromMilliseconds(WIDTH_HEIGHT_ANIMATION_MILLISECONDS), () => { IsVisible = IsShown; return false; });
         }
         #endregion public methods
 
@@ -257,7 +258,7 @@ namespace BrameBex.Controls {
                                            object newValue) {
             CheckList checkList = bindable as CheckList;
             if (checkList != null && checkList.ListViewModel != null) {
-                checkList.ListViewModel.Title = newValue.ToString();
+                checkList.ListViewModel.Title = newValue as string;
             }
         }
 

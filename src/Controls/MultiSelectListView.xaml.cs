@@ -25,14 +25,14 @@ namespace BrameBex.Controls {
         private MultiSelectListViewModel _multiSelectListViewModel;
 
         /// <summary>
-        /// The view model is built and made the BindingContext before InitializeComponent so the
-        /// XAML bindings resolve against it. ListItems and Selections still hold their defaults
-        /// here (null, since neither property declares one).
+        /// The rows are bound to the view model as their source, so the control keeps the
+        /// BindingContext of the page that uses it. ListItems and Selections still hold their
+        /// defaults here (null, since neither property declares one).
         /// </summary>
         public MultiSelectListView() {
             // Initialize view model
             ListViewModel = new MultiSelectListViewModel { ListItems = ListItems, Selections = Selections };
-            BindingContext = ListViewModel;
+            SetBinding(ItemsSourceProperty, new Binding(nameof(ListViewModel.WrappedItems), source: ListViewModel));
             InitializeComponent();
 		}
 

@@ -95,14 +95,17 @@ namespace BrameBex.Controls
         {
             // empty.png is also the result for any value the switch does not list.
             ImageSource imageSource = ImageSource.FromFile("empty.png");
+            // Default sizes, which only the disclosure indicator changes.
+            iconImage.HeightRequest = -1;
+            iconImage.WidthRequest = -1;
+            iconImage.Scale = 1;
             switch(imageType) {
                 case Enumerations.AccessoryType.Checkmark:
                     imageSource = ImageSource.FromFile("linkedIconGreen.png");
                     break;
                 case Enumerations.AccessoryType.DisclosureIndicator:
                     imageSource = ImageSource.FromFile("right_arrow.png");
-                    // These sizes are set only here and never reset, so a later change of
-                    // ImageType keeps 20 by 10 at scale 0.3.
+                    // These sizes hold until ImageType changes again.
                     iconImage.HeightRequest = 20;
                     iconImage.WidthRequest = 10;
                     iconImage.Scale = 0.3;

@@ -13,7 +13,16 @@ namespace BrameBex.Tests
         public void CheckListTicksFromSelectionsTogglesOnTapAndRaisesOkAndCancel()
         {
             var raised = new List<string>();
-            var checkList = Platform.Invoke(() => new CheckList { CheckListItems = new[] { "PTO", "Boom", "Pony" }, Selections = new[] { "boom" } });
+            // Bound to the page's data, as a page's markup binds it.
+            var checkList = Platform.Invoke(() =>
+            {
+                var control = new CheckList();
+                control.SetBinding(CheckList.CheckListItemsProperty, "Items");
+                control.SetBinding(CheckList.SelectionsProperty, "Chosen");
+                new ContentPage { Content = control, BindingContext = new { Items = new[] { "PTO", "Boom", "Pony" }, Chosen = new[] { "boom" } } };
+                control.SetValue(CheckList.TitleProperty, null);
+                return control;
+            });
             var model = checkList.ListViewModel;
             model.DoProceed += () => raised.Add("ok");
             model.DoCancel += () => raised.Add("cancel");
@@ -45,7 +54,14 @@ namespace BrameBex.Tests
         [Fact]
         public void MultiSelectListViewTicksFromSelectionsAndTogglesOnTap()
         {
-            var view = Platform.Invoke(() => new MultiSelectListView { ListItems = new[] { "Gasoline", "Diesel" }, Selections = new List<string> { "Diesel" } });
+            var view = Platform.Invoke(() =>
+            {
+                var control = new MultiSelectListView();
+                control.SetBinding(MultiSelectListView.ListItemsProperty, "Fuels");
+                control.SetBinding(MultiSelectListView.SelectionsProperty, "Chosen");
+                new ContentPage { Content = control, BindingContext = new { Fuels = new[] { "Gasoline", "Diesel" }, Chosen = new List<string> { "Diesel" } } };
+                return control;
+            });
             var items = view.ListViewModel.WrappedItems;
             Assert.Equal(new[] { false, true }, items.Select(i => i.IsChecked));
 
