@@ -66,8 +66,7 @@ namespace BrameBex
             vehicleListView.ItemsSource = this.vehicles;
             this.vehicleListView.IsPullToRefreshEnabled = true;
             this.vehicleListView.Refreshing += RefreshList;
-            // This later assignment replaces the localized placeholder set above.
-            this.searchBar.Placeholder = "Search Vehicles (Vin/Tag)";
+            this.searchBar.Placeholder = resx.AppResources.SearchText;
             this.searchBar.SearchButtonPressed += searchServerVehicles;
         }
 
@@ -321,8 +320,8 @@ namespace BrameBex
                     DisplayAlert (resx.AppResources.ErrorText, (ex.Message ?? "") + (ex.Message.Contains ("400") ? ", " + resx.AppResources.persistErrorMessage : ""), resx.AppResources.OKText);
                 }
             } else {
-                // Permission denial shows the description with OK and cancel buttons but no title.
-                DisplayAlert (resx.AppResources.PermissionDescText, resx.AppResources.OKText, resx.AppResources.cancelText);
+                // Permission denial shows the description with an OK button and no title.
+                DisplayAlert (null, resx.AppResources.PermissionDescText, resx.AppResources.OKText);
             }
         }
 

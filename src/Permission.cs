@@ -11,8 +11,8 @@ namespace BrameBex
         CanEditVehicleDetails = 3,
         CanDeleteInstallImages = 5,
         CanUpdatePassword = 4,
-        UploadImageCount = 5,
+        UploadImageCount = 7,
         RequiredImageCount = 6,
-        CanSubmitBetaFeedback = 6
+        CanSubmitBetaFeedback = 8
     }
 }

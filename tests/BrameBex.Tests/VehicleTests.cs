@@ -41,8 +41,11 @@ namespace BrameBex.Tests
         public void WithoutTheListPermissionTheListAlerts()
         {
             SignIn("helper", "helper123");
-            Assert.Equal(AppResources.PermissionDescText, Platform.Alerts.Last().Title);
+            Assert.Equal(AppResources.PermissionDescText, LastAlert);
             Assert.Empty(Rows());
+            // Each permission is stored under its own name.
+            Assert.Equal("true", Property(Permission.RequiredImageCount.ToString()));
+            Assert.Equal("false", Property("CanSubmitBetaFeedback"));
         }
 
         [Fact]
