@@ -192,8 +192,8 @@ namespace BrameBex
             if (isInputNumberValid())
             {
                 // Completes the task awaited in GetDeviceInputAsync, which then pops this page and
-                // hands the input back.
-                taskCompletionSource.SetResult(input);
+                // hands the input back; a second tap before the pop finds it completed.
+                taskCompletionSource.TrySetResult(input);
             }
             else
             {

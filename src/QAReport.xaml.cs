@@ -65,6 +65,8 @@ namespace BrameBex
             } catch (UnAuthorizedException){
 
             } catch(Exception ex) {
+                loadingSpinner.IsRunning = false;
+                loadingSpinner.IsVisible = false;
                 Analytics.TrackEvent ("(Error) Load QA Status Failed Exception: "+  ex.Message);
                 DisplayAlert (AppResources.ErrorText, "An unexpected error occurred, please retry your request.", AppResources.OKText);
             }

@@ -25,7 +25,10 @@ namespace BrameBex.Tests
 
         static void AddInput(string name)
         {
+            var alerts = Platform.Alerts.Count;
             Tap("Add Input");
+            Assert.Equal(AppResources.Input + " 1", Shown.Title);
+            Assert.Equal(alerts, Platform.Alerts.Count);
             Tap(name);
             Tap("Add");
         }
@@ -140,7 +143,12 @@ namespace BrameBex.Tests
             Assert.NotNull(Find(AppResources.None + " (Will Not Report Diagnostics)"));
             Tap(AppResources.Autotap + " (External Streamer)");
             Tap(AppResources.HDVDS + " (Heavy Duty Vehcile)");
-            AddInput("PTO");
+            Tap("Add Input");
+            Tap("PTO");
+            // Two taps on Add before the page pops.
+            var add = (ToolbarItem)Find("Add");
+            Platform.Invoke(() => { add.Command.Execute(null); add.Command.Execute(null); });
+            Platform.RunUntilIdle();
             Assert.Equal("PTO", ((TextCell)Find(AppResources.Input + " 1")).Detail);
 
             Tap("Link");
