@@ -160,6 +160,7 @@ namespace BrameBex
         private void clearSelections()
         {
             foundDevice = null;
+            linkedVehicle = null;
             CanExecuteChanged?.Invoke(this, null);
 
             deviceGuideTableSection.Clear();
@@ -370,8 +371,9 @@ namespace BrameBex
             if (foundDevice != null)
             {
 
-                // Next is enabled only for a found device whose LinkedUnitID is null.
-                return !foundDevice.LinkedUnitID.HasValue;
+                // Next is enabled only for a found device that the search treats as unlinked:
+                // a LinkedUnitID that is null or zero.
+                return (foundDevice.LinkedUnitID ?? 0) <= 0;
             }
             return false;
         }

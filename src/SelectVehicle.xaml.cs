@@ -151,15 +151,17 @@ namespace BrameBex
             {
                 // The displayed odometer is rebuilt from the miles value on every appearance. In
                 // metric it is converted and rounded to one decimal, so a result of 160.934 shows
-                // as 160.9. vehicleOdometerInMiles must hold a number here, because Double.Parse
-                // throws on null or text.
+                // as 160.9. A null or non-numeric value counts as 0, as the details section
+                // shows it.
                 if (Settings.MeasurementSettings == Enumerations.SettingOptions.Imperial.ToString())
                 {
                     currentVehicle.Odometer = vehicleOdometerInMiles;
                 }
                 else
                 {
-                    currentVehicle.Odometer = Math.Round(AppHelper.ConvertMilesToKilometers(Double.Parse(vehicleOdometerInMiles)), 1).ToString();
+                    double odometerInMiles;
+                    Double.TryParse(vehicleOdometerInMiles, out odometerInMiles);
+                    currentVehicle.Odometer = Math.Round(AppHelper.ConvertMilesToKilometers(odometerInMiles), 1).ToString();
                 }
                 loadVehicleDetailsSection();
             }
@@ -299,8 +301,8 @@ namespace BrameBex
                 currentVehicle = foundSearchedVehicles[vehiclePicker.SelectedIndex];
                 vehicleOdometerInMiles = currentVehicle.Odometer;
                 showVehicleDetails();
-                // Shows the tag, or the VIN when the tag is blank.
-                vehicleVinTagCell.Text = currentVehicle.Tag.Trim().Length > 0 ? currentVehicle.Tag.Trim() : currentVehicle.Vin.Trim();
+                // Shows the tag, or the VIN when the tag is blank or missing.
+                vehicleVinTagCell.Text = (currentVehicle.Tag ?? "").Trim().Length > 0 ? currentVehicle.Tag.Trim() : currentVehicle.Vin.Trim();
                 vehicleListSection.Clear();//once vehicle is chosen we clear the list of searched vehicles
             }
             catch (ArgumentOutOfRangeException)

@@ -97,9 +97,11 @@ namespace BrameBex
 				measurrmentAnotation = "(mi)";
 
 			} else {
-				// Example: 100 miles shows as about 160.9 km, rounded to one decimal; a
-				// non-numeric stored value throws here.
-				currentVehicle.Odometer = Math.Round (AppHelper.ConvertMilesToKilometers (double.Parse (vehicleOdometerInMiles)), 1).ToString ();
+				// Example: 100 miles shows as about 160.9 km, rounded to one decimal; a null or
+				// non-numeric stored value counts as 0, as the details section shows it.
+				double odometerInMiles;
+				double.TryParse (vehicleOdometerInMiles, out odometerInMiles);
+				currentVehicle.Odometer = Math.Round (AppHelper.ConvertMilesToKilometers (odometerInMiles), 1).ToString ();
 				measurrmentAnotation = "(km)";
 			}
 

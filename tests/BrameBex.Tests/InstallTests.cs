@@ -91,6 +91,10 @@ namespace BrameBex.Tests
             Type("vehicleVinTagCell", "truck-101");
             Assert.Equal("Vehicle Not Found. Recheck Tag / VIN Number", LastAlert);
 
+            Type("vehicleVinTagCell", "2os0van");
+            Platform.Pick(PickerIn("vehicleListSection"), 3);
+            Assert.Equal("2OS0VAN0000001007", Named<EntryCell>("vehicleVinTagCell").Text);
+
             Type("vehicleVinTagCell", "van-20");
             Assert.StartsWith("Multiple matching vehicles found.", LastAlert);
             Platform.Pick(PickerIn("vehicleListSection"), 1);
@@ -106,14 +110,21 @@ namespace BrameBex.Tests
         [Fact]
         public void AVehicleFoundForTheDeviceShowsKilometresAndKeepsItsMiles()
         {
+            static string Odometer() => Platform.Invoke(() => Named<TableSection>("vehicleDetailsSection").OfType<EntryCell>().Single(c => c.Label == "Odometer").Text);
             SignIn();
             Platform.SelectTab(3);
             Platform.Pick(Named<Picker>("unitsPicker"), 1);
             Platform.SelectTab(1);
-            Platform.Scan("TR4A0002");
+            Platform.Scan("TR4A0006");
+            Assert.Equal("CRANE-7", Named<EntryCell>("vehicleVinTagCell").Text);
+            Assert.Equal("0", Odometer());
+
+            // A device searched after one that is assigned to a vehicle does not take that vehicle.
+            Platform.Back();
+            Type("serialNumberCell", "TR4A0002");
             Tap("Next");
-            var odometer = Platform.Invoke(() => Named<TableSection>("vehicleDetailsSection").OfType<EntryCell>().Single(c => c.Label == "Odometer"));
-            Assert.Equal(Math.Round(9050 * 1.609344, 1).ToString(), odometer.Text);
+            Assert.Equal("Veh TR4A0002", Named<EntryCell>("vehicleVinTagCell").Text);
+            Assert.Equal(Math.Round(9050 * 1.609344, 1).ToString(), Odometer());
             Tap("Use");
             Eventually(() => Vehicle("1004").Odometer == "9050");
         }

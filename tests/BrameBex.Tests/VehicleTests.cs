@@ -20,12 +20,12 @@ namespace BrameBex.Tests
             SignIn();
             Assert.Equal(new[] { "BUS-11", "BUS-13", "TRUCK-101", "TRUCK-102" }, Rows());
             Tap("Unlinked");
-            Assert.Equal(new[] { "BUS-12", "CRANE-7", "VAN-201", "VAN-202", "Veh TR4A0002" }, Rows());
+            Assert.Equal(new[] { null, "BUS-12", "CRANE-7", "VAN-201", "VAN-202", "Veh TR4A0002" }, Rows());
 
             Platform.Invoke(() => Named<SearchBar>("searchBar").Text = "van-20");
             Assert.Equal(new[] { "VAN-201", "VAN-202" }, Rows());
             Platform.Invoke(() => Named<SearchBar>("searchBar").Text = "");
-            Assert.Equal(5, Rows().Length);
+            Assert.Equal(6, Rows().Length);
 
             Type("searchBar", "crane");
             Assert.Equal(new[] { "CRANE-7" }, Rows());
