@@ -18,16 +18,20 @@ namespace BrameBex
         /// </summary>
         public ChangePassword()
         {
-            if (Util.IsInternetAccessAvailable() == false)
-            {
-                Navigation.PushModalAsync(new Dashboard());
-                DisplayAlert(AppResources.Warning, AppResources.CheckConnectivityMessage, AppResources.OKText);
-                return;
-            }
             Util.SetCultureAndLanguage();
             InitializeComponent();
             ToolbarItems.Add(new ToolbarItem { Text = "Change", Command = this, Order = ToolbarItemOrder.Primary });
             confirmPassword.Completed += confirmPasswordCompleted;
+            // Change is re-checked whenever an entry changes.
+            currentPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            newPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            confirmPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            // Without connectivity the built page is covered by the dashboard.
+            if (Util.IsInternetAccessAvailable() == false)
+            {
+                Navigation.PushModalAsync(new Dashboard());
+                DisplayAlert(AppResources.Warning, AppResources.CheckConnectivityMessage, AppResources.OKText);
+            }
         }
 
         private void confirmPasswordCompleted(object sender, EventArgs e)
@@ -52,9 +56,9 @@ namespace BrameBex
                     string tokenId = Application.Current.Properties[Enumerations.Properties.TokenId.ToString()] as string;
                     // The service receives JSON with tokenId, newPassword and oldPassword.
                     string body = JsonConvert.SerializeObject(new { tokenId = tokenId, newPassword = newPassword.Text, oldPassword = currentPassword.Text });
-                    var res = Util.getHttpClient().PostAsync(Util.updatePasswordUrl, new StringContent(body, System.Text.Encoding.UTF8, "application/json"));
-                    string result = await res.Result.Content.ReadAsStringAsync();
-                    if (res.Result.IsSuccessStatusCode)
+                    var res = await Util.getHttpClient().PostAsync(Util.updatePasswordUrl, new StringContent(body, System.Text.Encoding.UTF8, "application/json"));
+                    string result = await res.Content.ReadAsStringAsync();
+                    if (res.IsSuccessStatusCode)
                     {
                         // The change counts as accepted only when the status is a success and the
                         // body is exactly "true"; any other body is treated as a rejection.
@@ -102,7 +106,7 @@ namespace BrameBex
 
         public bool CanExecute(object parameter)
         {
-            return currentPassword.Text != string.Empty && newPassword.Text != string.Empty && newPassword.Text == confirmPassword.Text;
+            return !string.IsNullOrEmpty(currentPassword.Text) && !string.IsNullOrEmpty(newPassword.Text) && newPassword.Text == confirmPassword.Text;
         }
 
         public async void Execute(object parameter)

@@ -108,15 +108,14 @@ namespace BrameBex
 
         void initalizePage()
         {
+            // The page is built even without connectivity, since the constructors fill its cells;
+            // the dashboard is then shown over it.
+            Util.SetCultureAndLanguage();
+            InitializeComponent();
             if (!Util.IsInternetAccessAvailable())
             {
                 Navigation.PushModalAsync(new Dashboard());
                 DisplayAlert(resx.AppResources.Warning, resx.AppResources.CheckConnectivityMessage, resx.AppResources.OKText);
-            }
-            else
-            {
-                Util.SetCultureAndLanguage();
-                InitializeComponent();
             }
 
             // The page is its own command. The Use button is enabled by CanExecute and re-queried
@@ -461,7 +460,7 @@ namespace BrameBex
 
         }
 
-        void saveVehicleDetails()
+        async void saveVehicleDetails()
         {
             var vehicleProperties = new List<JObject>();
             // Tag and VIN are sent even though their cells are read-only.
@@ -513,7 +512,7 @@ namespace BrameBex
 
             try
             {
-                InstallerApiClient.GetClient().Post(Util.updateVehicleUrl + savedToken,
+                await InstallerApiClient.GetClient().Post(Util.updateVehicleUrl + savedToken,
                               new g<Vehicle>(currentVehicle));
             }
             catch (UnAuthorizedException)

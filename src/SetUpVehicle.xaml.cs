@@ -53,15 +53,14 @@ namespace BrameBex
 
 		void initalizePage() {
 			NavigationPage.SetBackButtonTitle(this, "Back");
-			// Without connectivity the page is replaced by the dashboard and InitializeComponent
-			// never runs, so the named cells stay unset.
+			// The named cells are built even without connectivity, since OnAppearing and
+			// OnDisappearing use them; the page is then covered by the dashboard.
+			Util.SetCultureAndLanguage ();
+			InitializeComponent();
 			if (!Util.IsInternetAccessAvailable()) {
 				Navigation.PushModalAsync (new Dashboard ());
 				DisplayAlert (AppResources.Warning, AppResources.CheckConnectivityMessage, AppResources.OKText);
 			} else {
-				Util.SetCultureAndLanguage ();
-				InitializeComponent();
-
 				//Initialize FuelTypes
 				foreach (var opt in fuelTypes) {
 					fuelTypePicker.Items.Add (opt);
@@ -277,7 +276,7 @@ namespace BrameBex
 		}
 
 
-		private void UpdateVehicleProperties() {
+		private async void UpdateVehicleProperties() {
 
 			List<JObject> dataAsJObject = new List<JObject> ();
 
@@ -337,9 +336,7 @@ namespace BrameBex
 				vehicleOdometerInMiles = currentVehicle.Odometer;
 				string url = Util.updateVehicleUrl + tokenId;
 				try {
-					// The post is not awaited, so failures after it starts do not reach these
-					// catch blocks.
-					InstallerApiClient.GetClient().Post(url, new g<Vehicle>(currentVehicle));
+					await InstallerApiClient.GetClient().Post(url, new g<Vehicle>(currentVehicle));
 				} catch (UnAuthorizedException) {
                 } catch (Exception exception) {
                     Analytics.TrackEvent("(Error) Save Vehicle Details Setup Vehicle Exception: " + exception.Message, null);

@@ -67,6 +67,12 @@ namespace BrameBex.Tests
             Assert.StartsWith("Invalid input format for: \nYear", LastAlert);
             Assert.Equal("Harrow", Vehicle("1001").Make);
             Assert.Equal("2019", Vehicle("1001").Year);
+
+            // A save that the service refuses after the page has gone is reported.
+            Tap("TRUCK-101");
+            Environment.SetEnvironmentVariable("BRAMEBEX_BASE_URL", BaseUrl + "/gone");
+            Platform.Back();
+            Assert.Equal("An unexpected error occurred, please retry your request.", LastAlert);
         }
 
         [Fact]
@@ -84,6 +90,54 @@ namespace BrameBex.Tests
             Platform.Type(odometer, "1609.3");
             Platform.Back();
             Eventually(() => Vehicle("1001").Odometer == "1000");
+
+            Tap("Unlinked");
+            Tap("CRANE-7");
+            Assert.Equal("0", Named<EntryCell>("odometerEntryCell").Text);
+        }
+
+        [Fact]
+        public void WithoutConnectivityEachPageIsBuiltAndTheDashboardCoversIt()
+        {
+            SignIn();
+            var online = Platform.Invoke(() => DependencyService.Get<ILocalize>());
+            Platform.Invoke(() => DependencyService.RegisterSingleton<ILocalize>(new Offline(online)));
+            try
+            {
+                Tap("TRUCK-101");
+                Assert.IsType<Dashboard>(Platform.Invoke(() => Application.Current.NavigationProxy.ModalStack.Last()));
+                Platform.Back();
+                Assert.Equal(AppResources.CheckConnectivityMessage, LastAlert);
+                Assert.Equal("Odometer (mi)", Named<EntryCell>("odometerEntryCell").Label);
+                Platform.Back();
+
+                Platform.SelectTab(3);
+                Tap(AppResources.ChangePasswordText);
+                Platform.Back();
+                Assert.IsType<ChangePassword>(Shown);
+                Assert.NotNull(Find("Change"));
+                Platform.Back();
+
+                Platform.SelectTab(1);
+                Platform.Scan("TR4A0002");
+                Tap("Next");
+                Platform.Back();
+                Assert.Equal("Veh TR4A0002", Named<EntryCell>("vehicleVinTagCell").Text);
+            }
+            finally
+            {
+                Platform.Invoke(() => DependencyService.RegisterSingleton(online));
+            }
+        }
+
+        class Offline : ILocalize
+        {
+            readonly ILocalize online;
+            public Offline(ILocalize online) { this.online = online; }
+            public string GetCurrent() => online.GetCurrent();
+            public System.Globalization.CultureInfo GetCurrentCultureInfo() => online.GetCurrentCultureInfo();
+            public void SetLocale() => online.SetLocale();
+            public bool IsInternetConnectivity() => false;
         }
 
         [Fact]
