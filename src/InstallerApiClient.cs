@@ -65,9 +65,9 @@ namespace BrameBex
 	/// <summary>
 	/// The JSON of a value, as the content of a request.
 	/// </summary>
-	public class g<T> : StringContent
+	public class JsonContent<T> : StringContent
 	{
-		public g(T value) : base(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json")
+		public JsonContent(T value) : base(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json")
 		{
 		}
 	}

@@ -513,7 +513,7 @@ namespace BrameBex
             try
             {
                 await InstallerApiClient.GetClient().Post(Util.updateVehicleUrl + savedToken,
-                              new g<Vehicle>(currentVehicle));
+                              new JsonContent<Vehicle>(currentVehicle));
             }
             catch (UnAuthorizedException)
             {

@@ -336,7 +336,7 @@ namespace BrameBex
 				vehicleOdometerInMiles = currentVehicle.Odometer;
 				string url = Util.updateVehicleUrl + tokenId;
 				try {
-					await InstallerApiClient.GetClient().Post(url, new g<Vehicle>(currentVehicle));
+					await InstallerApiClient.GetClient().Post(url, new JsonContent<Vehicle>(currentVehicle));
 				} catch (UnAuthorizedException) {
                 } catch (Exception exception) {
                     Analytics.TrackEvent("(Error) Save Vehicle Details Setup Vehicle Exception: " + exception.Message, null);
