@@ -437,11 +437,11 @@ namespace BrameBex
 			else
 				page = new SelectVehicle(configuredDevice.SelectedVehicle, scanPurpose);
 
-			page.VehicleSelected += ListVehicles_VehicleSelected;
+			page.VehicleSelected += SelectVehicle_VehicleSelected;
 			Navigation.PushAsync(page);
 		}
 
-		private void ListVehicles_VehicleSelected(object sender, Vehicle vehicle)
+		private void SelectVehicle_VehicleSelected(object sender, Vehicle vehicle)
 		{
 			// A null selection is ignored and the picker stays open.
 			if (vehicle != null)

@@ -44,8 +44,8 @@ namespace BrameBex
                 loadingSpinner.IsRunning = true;
                 // The token travels as the last path segment, e.g. ".../vehicleId/42/abc123".
                 string qaUrl = Util.qaUrl + "/vehicleId/" + _selectedVehicle.Id + "/" + tokenID;
-                var InstallerApiClient = BrameBex.InstallerApiClient.GetClient ();
-                string qaURL = await InstallerApiClient.Get<string>(qaUrl);
+                var client = InstallerApiClient.GetClient ();
+                string qaURL = await client.Get<string>(qaUrl);
                 // The response comes back as a JSON-encoded string, so escaped slashes are
                 // restored and the surrounding quotes dropped before use.
                 qaURL = qaURL.Replace("\\/", "/").Replace("\"", "");

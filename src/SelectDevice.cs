@@ -405,7 +405,7 @@ namespace BrameBex
                 }
                 // The vehicle chosen there goes to ConfigureDevice with the loaded model
                 // configuration and scan purpose.
-                selectVehiclePage.VehicleSelected += ListVehicles_VehicleSelected;
+                selectVehiclePage.VehicleSelected += SelectVehicle_VehicleSelected;
                 Navigation.PushAsync(selectVehiclePage);
             }
             catch(Exception ex)
@@ -416,7 +416,7 @@ namespace BrameBex
 
         }
 
-        private void ListVehicles_VehicleSelected(object sender, Vehicle e)
+        private void SelectVehicle_VehicleSelected(object sender, Vehicle e)
         {
             Navigation.PushAsync(new ConfigureDevice(foundDevice, e, _modelConfig, scanPurpose));
         }

@@ -424,7 +424,7 @@ namespace BrameBex
             
         }
 
-		private void mv(object sender, EventArgs args) {
+		private void fuelTypePicker_SelectedIndexChanged(object sender, EventArgs args) {
 			currentVehicle.FuelType = fuelTypePicker.Items[fuelTypePicker.SelectedIndex];
 		}
 	}

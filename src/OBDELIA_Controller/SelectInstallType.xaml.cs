@@ -27,7 +27,7 @@ namespace BrameBex.OBDELIA_Controller
 		{
 			InstallTypes = new ObservableCollection<InstallTypeRecord>(installTypes);
 			InitializeComponent();
-			initiateIntergalaticPortal();
+			initializeInstallTypePicker();
 			BindingContext = this;
 		}
 
@@ -35,7 +35,7 @@ namespace BrameBex.OBDELIA_Controller
 
         public TaskCompletionSource<InstallTypeRecord> TaskCompletionSource { get; set; } = new TaskCompletionSource<InstallTypeRecord>();
 
-        private void initiateIntergalaticPortal()
+        private void initializeInstallTypePicker()
 		{
 			// Picker rows follow InstallTypes order; the handler below maps the chosen text back
 			// to a record by name, so duplicate names resolve to the first match.
@@ -57,8 +57,8 @@ namespace BrameBex.OBDELIA_Controller
 					diagnosticSection.Title = "Diagnostic Input:";
 					foreach (var diagnostic in selectedInstallType.DiagnosticParameters)
 					{
-						var TextCell = new TextCell { Text = diagnostic.Name, TextColor = Color.Gray, IsEnabled = false };
-						diagnosticSection.Add(TextCell);
+						var diagnosticCell = new TextCell { Text = diagnostic.Name, TextColor = Color.Gray, IsEnabled = false };
+						diagnosticSection.Add(diagnosticCell);
 					}
 				}
 				else {
