@@ -249,7 +249,7 @@ namespace BrameBex
 			{
 				SwapRecord swapRecord = new SwapRecord()
 				{
-					OldDeviceId = long.Parse(configuredDevice.SelectedVehicle.LinkedDeviceID.ToString()),
+					OldDeviceId = configuredDevice.SelectedVehicle.LinkedDeviceID.Value,
 					ConfiguredDevice = configuredDevice,
 					InstallType = installType
 				};

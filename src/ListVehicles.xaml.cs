@@ -48,7 +48,7 @@ namespace BrameBex
                 // A zero top inset falls back to 20 points so content stays below the status bar.
                 if (topPadding == 0)
                     topPadding = 20;
-                this.Padding = new Thickness(0, (double)topPadding, 0, 0);
+                this.Padding = new Thickness(0, topPadding, 0, 0);
             }
 
             DataTemplate dataTemplate = new DataTemplate(() =>

@@ -218,8 +218,6 @@ namespace BrameBex.Controls {
                 selectedCheckListItem.IsChecked = !selectedCheckListItem.IsChecked;
                 // deselect the item
                 listView.SelectedItem = null;
-                // get the item
-                ItemModel selectedItem = selectedCheckListItem.Item;
             }
         }
         #endregion event handlers

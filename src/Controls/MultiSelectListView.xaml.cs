@@ -80,8 +80,6 @@ namespace BrameBex.Controls {
                 selectedCheckListItem.IsChecked = !selectedCheckListItem.IsChecked;
                 // deselect the item
                 listView.SelectedItem = null;
-                // get the item
-                MultiSelectItemModel selectedItem = selectedCheckListItem.Item;
             }
         }
         #endregion Event Handlers

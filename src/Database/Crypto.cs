@@ -8,8 +8,7 @@ namespace BrameBex.Database
 	{
 		public static byte[] CreateSalt(int lengthInBytes)
 		{
-			var bytes = WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
-			return bytes;
+			return WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
 		}
 
 		/// <summary>
@@ -19,32 +18,27 @@ namespace BrameBex.Database
 		public static byte[] CreateDerivedKey(string password, byte[] salt,
 			int keyLengthInBytes = 32, int iterations = 1000)
 		{
-			var key = NetFxCrypto.DeriveBytes.GetBytes(
+			return NetFxCrypto.DeriveBytes.GetBytes(
 				password, salt, iterations, keyLengthInBytes);
-			return key;
 		}
 
 		public static byte[] EncryptAes(string data, string password, byte[] salt)
 		{
 			var derivedKey = CreateDerivedKey(password, salt);
-			ICryptographicKey symKey;
-			symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
+			ICryptographicKey symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
 			// A null IV goes to PCLCrypto, so DecryptAes must also use null or the data will not
 			// decrypt.
-			var encrypted = WinRTCrypto.CryptographicEngine.Encrypt(symKey, Encoding.UTF8.GetBytes(data), null);
-			return encrypted;
+			return WinRTCrypto.CryptographicEngine.Encrypt(symKey, Encoding.UTF8.GetBytes(data), null);
 		}
 
 		public static string DecryptAes(byte[] data, string password, byte[] salt)
 		{
 			var derivedKey = CreateDerivedKey(password, salt);
-			ICryptographicKey symKey;
-			symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
+			ICryptographicKey symKey = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7).CreateSymmetricKey(derivedKey);
 			// A different password or salt makes PKCS7 unpadding fail and throw, or yields garbage
 			// text.
 			var decrypted = WinRTCrypto.CryptographicEngine.Decrypt(symKey, data, null);
-			var result = Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
-			return result;
+			return Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
 		}
 	}
 }

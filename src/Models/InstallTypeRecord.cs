@@ -19,7 +19,6 @@ namespace BrameBex.Models
 			{
 				var digitalInputs = string.Join("\n", DigitalInputs.Select(p => p.TID));
 				var deviceParams = string.Join("\n", DeviceParameters.Select(p => p.Id));
-				var breaker = "\n";
 				var lines = new List<string>
 				{
 					$"{InstallTypeId} - {Name}",
@@ -29,8 +28,7 @@ namespace BrameBex.Models
 					deviceParams ?? ""
 				};
 				// Empty lists still produce empty lines under their headers.
-				var valueForDisplay = string.Join(breaker, lines);
-				return valueForDisplay;
+				return string.Join("\n", lines);
 			}
 		}
 

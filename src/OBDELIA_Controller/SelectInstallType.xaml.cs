@@ -50,7 +50,7 @@ namespace BrameBex.OBDELIA_Controller
 				diagnosticSection.Title = "";
 				// With no row selected SelectedIndex is -1 and this indexer throws; FirstOrDefault
 				// gives null if no name matches, and the next line then throws.
-				var selectedInstallType = (InstallTypes).Where((x) => x.Name.Equals(picker.Items[picker.SelectedIndex])).FirstOrDefault();
+				var selectedInstallType = InstallTypes.Where((x) => x.Name.Equals(picker.Items[picker.SelectedIndex])).FirstOrDefault();
 
 				if (selectedInstallType.DiagnosticParameters.Any())
 				{
