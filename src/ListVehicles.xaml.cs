@@ -66,7 +66,6 @@ namespace BrameBex
             vehicleListView.ItemsSource = this.vehicles;
             this.vehicleListView.IsPullToRefreshEnabled = true;
             this.vehicleListView.Refreshing += RefreshList;
-            this.searchBar.Placeholder = resx.AppResources.SearchText;
             this.searchBar.SearchButtonPressed += searchServerVehicles;
         }
 
