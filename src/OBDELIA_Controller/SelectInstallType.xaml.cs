@@ -90,7 +90,7 @@ namespace BrameBex.OBDELIA_Controller
 		{
 			if (selected != null)
 			{
-				TaskCompletionSource.SetResult(selected);
+				TaskCompletionSource.TrySetResult(selected);
 				// The shared page must have been set by GetSelectedInstallTypeIdAsync first,
 				// otherwise this throws.
 				configureDevicePage.SetLinkInProgressIndicator(true);

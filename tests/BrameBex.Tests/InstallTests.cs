@@ -188,7 +188,10 @@ namespace BrameBex.Tests
             var picker = Named<Picker>("picker");
             Assert.Equal(new[] { "Bucket truck, PTO and boom", "Crane truck, PTO and boom" }, picker.Items);
             Platform.Pick(picker, 1);
-            Tap("Done");
+            // Two taps on Done before the page pops.
+            var done = (ToolbarItem)Find("Done");
+            Platform.Invoke(() => { done.Command.Execute(null); done.Command.Execute(null); });
+            Platform.RunUntilIdle();
             AssertTestHardwareThenDashboard("1004");
             Assert.Equal(14, Vehicle("1004").InstallTypeId);
         }
