@@ -33,6 +33,13 @@ namespace BrameBex.Tests
             Tap("Add");
         }
 
+        static void TapTwiceBeforeThePagePops(string toolbarText)
+        {
+            var item = (ToolbarItem)Find(toolbarText);
+            Platform.Invoke(() => { item.Command.Execute(null); item.Command.Execute(null); });
+            Platform.RunUntilIdle();
+        }
+
         void AssertTestHardwareThenDashboard(string vehicleId)
         {
             Assert.IsType<TestHardware>(Shown);
@@ -156,10 +163,7 @@ namespace BrameBex.Tests
             Tap(AppResources.HDVDS + " (Heavy Duty Vehcile)");
             Tap("Add Input");
             Tap("PTO");
-            // Two taps on Add before the page pops.
-            var add = (ToolbarItem)Find("Add");
-            Platform.Invoke(() => { add.Command.Execute(null); add.Command.Execute(null); });
-            Platform.RunUntilIdle();
+            TapTwiceBeforeThePagePops("Add");
             Assert.Equal("PTO", ((TextCell)Find(AppResources.Input + " 1")).Detail);
 
             Tap("Link");
@@ -188,10 +192,7 @@ namespace BrameBex.Tests
             var picker = Named<Picker>("picker");
             Assert.Equal(new[] { "Bucket truck, PTO and boom", "Crane truck, PTO and boom" }, picker.Items);
             Platform.Pick(picker, 1);
-            // Two taps on Done before the page pops.
-            var done = (ToolbarItem)Find("Done");
-            Platform.Invoke(() => { done.Command.Execute(null); done.Command.Execute(null); });
-            Platform.RunUntilIdle();
+            TapTwiceBeforeThePagePops("Done");
             AssertTestHardwareThenDashboard("1004");
             Assert.Equal(14, Vehicle("1004").InstallTypeId);
         }
