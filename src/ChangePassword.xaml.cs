@@ -23,9 +23,10 @@ namespace BrameBex
             ToolbarItems.Add(new ToolbarItem { Text = "Change", Command = this, Order = ToolbarItemOrder.Primary });
             confirmPassword.Completed += confirmPasswordCompleted;
             // Change is re-checked whenever an entry changes.
-            currentPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-            newPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-            confirmPassword.PropertyChanged += (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            System.ComponentModel.PropertyChangedEventHandler recheckChange = (sender, e) => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            currentPassword.PropertyChanged += recheckChange;
+            newPassword.PropertyChanged += recheckChange;
+            confirmPassword.PropertyChanged += recheckChange;
             // Without connectivity the built page is covered by the dashboard.
             if (Util.IsInternetAccessAvailable() == false)
             {
