@@ -465,10 +465,10 @@ namespace BrameBex
 
 				// Both Autotap types share the single Diagnostics_Autotap cell. Every item in the
 				// section must be a TextCell_WithRightAlignImage or the cast throws.
-				bool switchDetected = configuredDevice.DiagnosticType == DiagnosticConnectionType.None && cell.Name == "Diagnostics_None";
-				switchDetected |= configuredDevice.DiagnosticType == DiagnosticConnectionType.Direct && cell.Name == "Diagnostics_Direct";
-				switchDetected |= (configuredDevice.DiagnosticType == DiagnosticConnectionType.AutoTap_HDVDS || configuredDevice.DiagnosticType == DiagnosticConnectionType.AutoTap_LDVDS) && cell.Name == "Diagnostics_Autotap";
-				if (switchDetected)
+				bool isSelectedType = configuredDevice.DiagnosticType == DiagnosticConnectionType.None && cell.Name == "Diagnostics_None";
+				isSelectedType |= configuredDevice.DiagnosticType == DiagnosticConnectionType.Direct && cell.Name == "Diagnostics_Direct";
+				isSelectedType |= (configuredDevice.DiagnosticType == DiagnosticConnectionType.AutoTap_HDVDS || configuredDevice.DiagnosticType == DiagnosticConnectionType.AutoTap_LDVDS) && cell.Name == "Diagnostics_Autotap";
+				if (isSelectedType)
 				{
 					cell.ImageType = AccessoryType.Checkmark;
 				}

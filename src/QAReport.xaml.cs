@@ -43,22 +43,22 @@ namespace BrameBex
                 loadingSpinner.IsVisible = true;
                 loadingSpinner.IsRunning = true;
                 // The token travels as the last path segment, e.g. ".../vehicleId/42/abc123".
-                string qaUrl = Util.qaUrl + "/vehicleId/" + _selectedVehicle.Id + "/" + tokenID;
+                string qaStatusUrl = Util.qaUrl + "/vehicleId/" + _selectedVehicle.Id + "/" + tokenID;
                 var client = InstallerApiClient.GetClient ();
-                string qaURL = await client.Get<string>(qaUrl);
+                string qaPageUrl = await client.Get<string>(qaStatusUrl);
                 // The response comes back as a JSON-encoded string, so escaped slashes are
                 // restored and the surrounding quotes dropped before use.
-                qaURL = qaURL.Replace("\\/", "/").Replace("\"", "");
-                qaURL = qaURL.Replace ("install-service.internal.example" , "install-service.example");
+                qaPageUrl = qaPageUrl.Replace("\\/", "/").Replace("\"", "");
+                qaPageUrl = qaPageUrl.Replace ("install-service.internal.example" , "install-service.example");
 
                 // An empty or whitespace-only reply means the service has no install record for
                 // this vehicle.
-                if (qaURL.Trim ().Length > 0) {
-                    qaWebView.Source = qaURL;
+                if (qaPageUrl.Trim ().Length > 0) {
+                    qaWebView.Source = qaPageUrl;
                 } else {
                       DisplayAlert (AppResources.ErrorText, "An install record for this vehicle doesn't exist.", AppResources.OKText);
                 }
-                qaUrl = Util.hasOpenQAURL(_selectedVehicle.Id);
+                qaStatusUrl = Util.hasOpenQAURL(_selectedVehicle.Id);
                 loadingSpinner.IsRunning = false;
                 loadingSpinner.IsVisible = false;
                       

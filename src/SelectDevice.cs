@@ -350,14 +350,14 @@ namespace BrameBex
 
                     }
                 }
-                catch (DozukiRequestFailedException dozukiEx)
+                catch (DozukiRequestFailedException ex)
                 {
-                    Analytics.TrackEvent("Failed request when trying to get Dozuki guides" + dozukiEx.Message);
+                    Analytics.TrackEvent("Failed request when trying to get Dozuki guides" + ex.Message);
                     return;
                 }
-                catch(Exception dozukiEx2)
+                catch(Exception ex)
                 {
-                    Analytics.TrackEvent("Exception occurred when trying to get Dozuki guides" + dozukiEx2.Message);
+                    Analytics.TrackEvent("Exception occurred when trying to get Dozuki guides" + ex.Message);
 
                 }
 

@@ -185,21 +185,21 @@ namespace BrameBex.Controls {
         /// where the frame is.
         /// </summary>
         private void AnimateToWidthHeight(double width, double height, Easing easing) {
-            Animation predictableWidth = new Animation(a => this.WidthRequest = a,
+            Animation widthAnimation = new Animation(a => this.WidthRequest = a,
                                                                       Width,
                                                                       width,
                                                                       easing);
-            Animation predictableHeight = new Animation(a => this.HeightRequest = a,
+            Animation heightAnimation = new Animation(a => this.HeightRequest = a,
                                                         Height,
                                                         height,
                                                         easing);
 
             // Committing under a fixed name aborts any running animation with that name on this
             // frame, so repeated show/hide calls don't stack.
-            predictableWidth.Commit(this, $"WidthAnimation",
+            widthAnimation.Commit(this, $"WidthAnimation",
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
-            predictableHeight.Commit(this, $"HeightAnimation",
+            heightAnimation.Commit(this, $"HeightAnimation",
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
         }
