@@ -583,7 +583,7 @@ namespace BrameBex
 			selectDiagnosticsConnectionType();
 
 			// Stores the tapped cell's display text, including its suffix, not its Name.
-			Application.Current.Properties["configureWizard_DiagnosticConnection"] = ((TextCell_WithRightAlignImage)sender).Text;
+			Application.Current.Properties["configureWizard_DiagnosticConnection"] = txtCell.Text;
 		}
 
 		private void showDiagnosticsStreamerSection()

@@ -58,7 +58,6 @@ namespace BrameBex
                 } else {
                       DisplayAlert (AppResources.ErrorText, "An install record for this vehicle doesn't exist.", AppResources.OKText);
                 }
-                qaStatusUrl = Util.hasOpenQAURL(_selectedVehicle.Id);
                 loadingSpinner.IsRunning = false;
                 loadingSpinner.IsVisible = false;
                       

@@ -196,10 +196,10 @@ namespace BrameBex.Controls {
 
             // Committing under a fixed name aborts any running animation with that name on this
             // frame, so repeated show/hide calls don't stack.
-            widthAnimation.Commit(this, $"WidthAnimation",
+            widthAnimation.Commit(this, "WidthAnimation",
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
-            heightAnimation.Commit(this, $"HeightAnimation",
+            heightAnimation.Commit(this, "HeightAnimation",
                              length: WIDTH_HEIGHT_ANIMATION_MILLISECONDS,
                              easing: easing);
         }

@@ -35,8 +35,7 @@ namespace BrameBex.Database
 				byte[] salt = Crypto.CreateSalt(16);
 				// The key comes from the device id, so saved passwords cannot be read on another
 				// device, or after that id changes.
-				var encryptedpassword = Crypto.EncryptAes(password, deviceId, salt);
-				userTable.Password = encryptedpassword;
+				userTable.Password = Crypto.EncryptAes(password, deviceId, salt);
 				userTable.Salt = salt;
 				db.UpdateUser(userTable);
 			}
@@ -48,8 +47,7 @@ namespace BrameBex.Database
 				newUser.CurrentUser = true;
 
 				byte[] salt = Crypto.CreateSalt(16);
-				var encryptedpassword = Crypto.EncryptAes(password, deviceId, salt);
-				newUser.Password = encryptedpassword;
+				newUser.Password = Crypto.EncryptAes(password, deviceId, salt);
 				newUser.Salt = salt;
 				db.SaveUser(newUser);
 			}

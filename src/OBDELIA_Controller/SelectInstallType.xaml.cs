@@ -124,8 +124,7 @@ namespace BrameBex.OBDELIA_Controller
 				page.ToolbarItems.Add(new ToolbarItem { Text = "Cancel", Priority = 1, Command = new Command(() => page.CancelAndExit()) });
 			}
 
-			var LinkInstallTypeModel = new NavigationPage(page);
-			await navigation.PushModalAsync(LinkInstallTypeModel);
+			await navigation.PushModalAsync(new NavigationPage(page));
 			return await page.TaskCompletionSource.Task;
 		}
 	}
