@@ -141,11 +141,6 @@ namespace BrameBex
 			get { return BaseUrl + "/api/qa"; }
 		}
 
-		public static string hasOpenQAURL(string vehicleId)
-		{
-			return BaseUrl + "/api/qa/hasOpen/" + vehicleId + "/" + TokenId;
-		}
-
 		public static string StartAdHocQA(string vehicleId)
 		{
 			return BaseUrl + "/api/qa/start/" + vehicleId + "/" + TokenId;
